@@ -77,7 +77,7 @@ namespace FlyPrototype
                 if (hazard.MovingTrap) hazard.Position = hazard.BasePosition + new Vector2(0f, Mathf.Sin(hazard.MotionAge * s.TrapFrequency) * hazard.TrapAmplitude);
             }
             foreach (var food in run.Course.Food)
-                if (food.Motion != FoodMotion.Stationary)
+                if (food.Motion != FoodMotion.None)
                 {
                     food.MotionAge += dt;
                     food.Position = food.BasePosition + FoodTrajectory.Offset(food, food.MotionAge);
@@ -230,7 +230,7 @@ namespace FlyPrototype
             KitchenObject hazard = null;
             if (makesPulse || kind == SituationKind.Intercept || kind == SituationKind.DangerousArc)
             {
-                hazard = run.Course.CreateHazard(start + (isMoving ? 1100 : 300), 180f, makesPulse ? KitchenItem.Zapper : KitchenItem.Walnut, 32f);
+                hazard = run.Course.CreateHazard(start + (isMoving ? 1100 : 300), 180f, makesPulse ? KitchenItem.Zapper : KitchenItem.Fruit, 32f);
                 hazard.Pulsing = makesPulse;
                 hazard.MovingTrap = kind == SituationKind.RunningLight;
                 hazard.TrapAmplitude = s.TrapAmplitude;
@@ -252,7 +252,7 @@ namespace FlyPrototype
             {
                 float comboUnlocked = run.Course.Distance / 100f;
                 ChainShape shape = comboUnlocked < 50f
-                    ? (chainShape % 2 == 0 ? ChainShape.Wave : ChainShape.Climb)
+                    ? (chainShape % 2 == 0 ? ChainShape.Wave : ChainShape.S)
                     : comboUnlocked < 100f
                         ? (ChainShape)(chainShape % 3) : (ChainShape)(chainShape % 4);
                 // When a hazard shares the set-piece, the chain always takes the bypass shape,
@@ -269,7 +269,7 @@ namespace FlyPrototype
             else if (isMoving)
             {
                 int routeType = s.MovingFoodMovementType > 0 ? s.MovingFoodMovementType : 1 + movingSerial % (d.RunTime < s.ComboUnlock ? 2 : 4);
-                FoodMotion motion = routeType == 2 ? FoodMotion.Vertical : routeType == 3 ? FoodMotion.Diagonal : routeType == 1 ? FoodMotion.Horizontal : FoodMotion.Circle;
+                FoodMotion motion = routeType == 2 ? FoodMotion.Vertical : routeType == 3 ? FoodMotion.Diagonal : routeType == 1 ? FoodMotion.Horizontal : FoodMotion.Oval;
                 var half = new Vector2(s.MovingFoodPathWidth * .5f, s.MovingFoodPathHeight * .5f);
                 var anchor = new Vector2(start + 40 + (motion==FoodMotion.Vertical?0:half.x), motion==FoodMotion.Horizontal?610:408);
                 float routeSpeed = d.RunTime < s.ComboUnlock ? s.MovingFoodSpeed : d.RunTime < s.EndlessUnlock ? s.MovingFoodMediumSpeed : s.MovingFoodFastSpeed;

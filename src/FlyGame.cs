@@ -257,7 +257,7 @@ namespace FlyPrototype
                 foreach (KitchenObject food in Course.Food)
                 {
                     Ring(food.Position, Run.FoodPickupRadius, new Color(0.9f, 0.2f, 0.3f, 0.8f));
-                    if (food.Motion != KitchenMotion.None)
+                    if (food.Motion != FoodMotion.None)
                     {
                         Vector2 previous = food.BasePosition + FoodTrajectory.Offset(food, 0f);
                         const float span = 2f * Mathf.PI;
