@@ -103,5 +103,121 @@ namespace FlyPrototype.Tests
             var again = new Play(best: null);
             Assert.Equal(540, again.Find(play.Run.Score.ToString("D2"))[0]);
         }
+
+        /// <summary>Steers at the first fruit until the run is down to that many legs.</summary>
+        private static KitchenObject FlyIntoFruit(Play play, int lives)
+        {
+            play.Run.Course.Obstacles.Clear();
+            KitchenObject fruit = play.Run.Course.Hazards.First(h => h.Kind == KitchenItem.Fruit);
+            play.Player.Key("2");
+            for (int i = 0; i < 900 && play.Run.Lives > lives; i++) play.Player.Move(fruit.Position.x, fruit.Position.y);
+            return fruit;
+        }
+
+        [Fact]
+        public void J7_HazardPullsAndATouchCostsALeg()
+        {
+            var play = new Play().Started();
+            KitchenObject fruit = FlyIntoFruit(play, 3);
+            Assert.Equal(3, play.Run.Lives);
+            Assert.Equal(2, play.Run.Zone);
+            Assert.True(play.Run.Invulnerable > 0);
+            Assert.Contains(play.Player.Sounds(), l => l.StartsWith("started leg_detach_smell"));
+            Vector2 impact = play.Run.LastImpactPoint - fruit.Position;
+            play.Player.Move(260, 650);
+            int hidden = 0;
+            for (int i = 0; i < 40; i++) { play.Player.Frame(); if (!play.Shows("FLY/Anatomy/Body")) hidden++; }
+            Assert.InRange(hidden, 10, 30);
+            float[] leg = Center(play.Find("FLY/Anatomy/Leg4"));
+            Assert.True(Vector2.Distance(new Vector2(leg[0], leg[1]), fruit.Position + impact) < 20);
+        }
+
+        [Fact]
+        public void J8_ObstacleStopsTheFlyAtItsRim()
+        {
+            var play = new Play().Started();
+            play.Run.Course.Hazards.Clear();
+            KitchenObject mug = play.Run.Course.Obstacles.First(o => o.Kind == KitchenItem.Mug);
+            play.Player.Key("2");
+            float nearest = float.MaxValue;
+            for (int i = 0; i < 400; i++)
+            {
+                play.Player.Move(mug.Position.x, mug.Position.y);
+                nearest = Mathf.Min(nearest, Vector2.Distance(play.Game.Motor.Position, mug.Position));
+            }
+            Assert.InRange(nearest, 59.5f, 61f);
+        }
+
+        [Fact]
+        public void J9_SwatterWarnsAndStrikesWhereTheFlyWas()
+        {
+            var play = new Play().Started();
+            play.Run.Course.Hazards.Clear(); play.Run.Course.Obstacles.Clear();
+            play.Run.Course.Distance = play.Run.Settings.TutorialDistance * 100f;
+            Assert.True(play.Until(() => play.Run.SwatterIncoming, 900));
+            play.Find("Быстрее, мухобойка!");
+            Assert.Contains(play.Player.Sounds(), l => l.StartsWith("started fly_swatter volume"));
+            FlySimulation.Swatter swatter = play.Run.Swatters[0];
+            bool art = false;
+            while (play.Run.Swatters.Contains(swatter) && play.Run.Lives == 4) { play.Player.Move(swatter.Position.x, swatter.Position.y); art |= play.Shows("FLY/Swatter"); }
+            Assert.True(art);
+            Assert.Equal(3, play.Run.Lives);
+            Assert.Contains(play.Player.Sounds(), l => l.StartsWith("started leg_detach_swatter"));
+        }
+
+        [Fact]
+        public void J10_CheckpointPassesWithEnoughFoodAndEndsWithout()
+        {
+            var play = new Play().Started();
+            var run = play.Run;
+            run.Course.Food.Add(new KitchenObject(play.Game.Motor.Position.x, play.Game.Motor.Position.y, KitchenItem.Cheese, 0, 6));
+            play.Player.Frame();
+            play.Find("6 / 6");
+            play.Find("Запас еды собран");
+            run.Course.Distance = run.Checkpoint - 1;
+            play.Player.Frame();
+            Assert.Equal(1, run.Stage);
+            Assert.Equal(9, run.Required);
+            play.Find("✓ Проверка пройдена");
+            Assert.Contains(play.Player.Sounds(), l => l.StartsWith("started metr_1"));
+            run.Course.Distance = run.Checkpoint - 1;
+            play.Player.Frame();
+            Assert.Equal(State.GameOver, run.State);
+            play.Find("Мало еды к проверке");
+        }
+
+        [Fact]
+        public void J11_DeathScreenShowsReasonFoodRecordAndMetres()
+        {
+            var play = new Play(best: 3).Started();
+            play.Player.Move(12, 400);
+            Assert.True(play.Until(() => play.Run.State == State.GameOver, 900));
+            play.Find("Унесло за край");
+            play.Find("Еда 0 · Рекорд 3 · " + Mathf.FloorToInt(play.Run.Course.Distance / 100f) + " м");
+        }
+
+        [Fact]
+        public void J12_PauseStopsTheRunAndItsAudio()
+        {
+            var play = new Play().Started();
+            play.Player.Frames(10);
+            play.Player.Key("escape");
+            float distance = play.Run.Course.Distance;
+            play.Player.Frames(30);
+            Assert.Equal(distance, play.Run.Course.Distance);
+            play.Find("Пауза");
+            Assert.DoesNotContain(play.Player.Sounds(), l => l.StartsWith("playing"));
+            play.ClickOn("Продолжить · Esc");
+            play.Player.Frames(5);
+            Assert.True(play.Run.Course.Distance > distance);
+            Assert.Contains(play.Player.Sounds(), l => l.StartsWith("playing background1_fast_light"));
+            play.Player.Focus(false);
+            distance = play.Run.Course.Distance;
+            play.Player.Frames(30);
+            Assert.Equal(distance, play.Run.Course.Distance);
+            play.Find("Пауза — вернись в игру");
+            play.Player.Focus(true);
+            Assert.True(play.Run.Course.Distance > distance);
+        }
     }
 }
