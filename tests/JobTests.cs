@@ -219,5 +219,92 @@ namespace FlyPrototype.Tests
             play.Player.Focus(true);
             Assert.True(play.Run.Course.Distance > distance);
         }
+
+        [Fact]
+        public void J13_StagesBringPulsesChainsMovingFoodThenCombinations()
+        {
+            var play = new Play().Started();
+            var run = play.Run;
+            var course = run.Course;
+            var intros = new (float time, System.Func<bool> shown)[]
+            {
+                (run.Settings.PulseUnlock, () => course.Hazards.Exists(h => h.Pulsing)),
+                (run.Settings.ChainUnlock, () => course.Food.Exists(f => f.ChainId != 0)),
+                (run.Settings.MovingFoodUnlock, () => course.Food.Exists(f => f.Motion != FoodMotion.None && Vector2.Distance(f.Position, f.BasePosition) > 1)),
+                (run.Settings.MovingTrapUnlock, () => course.Hazards.Exists(h => h.MovingTrap)),
+            };
+            foreach (var intro in intros)
+            {
+                course.Scroll(2000);
+                run.Director.Seek(intro.time);
+                Assert.True(play.Until(intro.shown, 600));
+            }
+            for (int i = 0; i < 40 && run.Events.LastSituation < SituationKind.TimedChain; i++)
+            {
+                course.Scroll(2000);
+                run.Director.Seek(run.Director.RunTime + 13);
+                play.Player.Frames(60);
+            }
+            Assert.True(run.Events.LastSituation >= SituationKind.TimedChain);
+            Assert.True(run.Director.DifficultyStage >= 6);
+        }
+
+        [Fact]
+        public void J14_GoldenFlyCaughtGivesGoldenModeAndALegBack()
+        {
+            var play = new Play().Started();
+            var run = play.Run;
+            FlyIntoFruit(play, 3);
+            run.Course.Hazards.Clear();
+            play.Player.Move(640, 400);
+            play.Player.Key("d");
+            play.ClickOn("Spawn golden fly");
+            play.Find("Situation: PulsePass · Locked, already active or bonus running");
+            play.ClickOn("5");
+            play.Player.Frame();
+            play.ClickOn("Spawn golden fly");
+            play.Player.Frame();
+            Assert.True(play.Shows("Golden spawned offscreen"));
+            ArcadeProgression.GoldenFly golden = run.Events.Golden;
+            float x = golden.Position.x;
+            play.Player.Frame();
+            Assert.True(golden.Position.x < x);
+            golden.Position = play.Game.Motor.Position; golden.BaseY = golden.Position.y; golden.Age = 0;
+            play.Player.Frame();
+            Assert.Null(run.Events.Golden);
+            Assert.Equal(4, run.Lives);
+            Assert.Contains(play.Player.Sounds(), l => l.StartsWith("started bonus"));
+            play.Player.Frames(30);
+            Assert.True(run.GoldenBlend > .9f);
+            Assert.Equal(FlyBalance.Thrust[2] * run.Settings.GoldenSpeed, play.Game.Motor.Thrust.magnitude, 1);
+            Assert.True(play.Until(() => run.GoldenRemaining <= 0, 300));
+            Assert.InRange(run.Invulnerable, run.Settings.GoldenGrace - .05f, run.Settings.GoldenGrace);
+        }
+
+        [Fact]
+        public void J15_SlingshotOrbitLeftFastGivesABoostThenACooldown()
+        {
+            var play = new Play().Started();
+            var run = play.Run;
+            play.Player.Key("d");
+            play.ClickOn("EnableSlingshot (experimental)");
+            Assert.True(run.Settings.EnableSlingshot);
+            run.Course.Hazards.Clear(); run.Course.Obstacles.Clear();
+            var lamp = new KitchenObject(700, 400, KitchenItem.Zapper, 32);
+            run.Course.Hazards.Add(lamp);
+            for (int i = 0; i < 80; i++)
+            {
+                float a = i * .02f;
+                play.Game.Motor.Position = lamp.Position + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * 200;
+                play.Game.Simulate(lamp.Position, 1f / 120);
+            }
+            play.Game.Motor.Position = lamp.Position + new Vector2(320, 0);
+            play.Game.Motor.Velocity = new Vector2(300, 0);
+            play.Game.Simulate(lamp.Position, 1f / 120);
+            Assert.Equal(run.Settings.SlingshotDuration, run.Slingshot.Remaining, 2);
+            play.Player.Frame();
+            play.Find($"Slingshot True · boost {run.Slingshot.Remaining:F1} · cooldown {run.Slingshot.Cooldown:F1}");
+            Assert.Equal(FlyBalance.Thrust[1] * run.Settings.SlingshotMultiplier, play.Game.Motor.Thrust.magnitude, 1);
+        }
     }
 }

@@ -34,7 +34,14 @@ namespace FlyPrototype.Tests
             return line.Split(' ').Skip(1).Take(4).Select(float.Parse).ToArray();
         }
         public bool Shows(string text) => Player.Screen().Any(l => l.Contains(text));
-        public void ClickOn(string text) { float[] r = Find(text); Player.Click(r[0] + r[2] / 2, r[1] + r[3] / 2); }
+        /// <summary>Clicks the middle of the button or toggle drawn with that text.</summary>
+        public void ClickOn(string text)
+        {
+            string line = Player.Screen().FirstOrDefault(l => (l.StartsWith("button ") && l.EndsWith(" " + text)) || (l.StartsWith("toggle ") && l.EndsWith("] " + text)));
+            Assert.True(line != null, "no button: " + text);
+            float[] r = line.Split(' ').Skip(1).Take(4).Select(float.Parse).ToArray();
+            Player.Click(r[0] + r[2] / 2, r[1] + r[3] / 2);
+        }
         public Play Started() { ClickOn("Начать"); return this; }
         /// <summary>Frames until the condition holds, at most the given count.</summary>
         public bool Until(Func<bool> condition, int frames)
