@@ -306,5 +306,83 @@ namespace FlyPrototype.Tests
             play.Find($"Slingshot True · boost {run.Slingshot.Remaining:F1} · cooldown {run.Slingshot.Cooldown:F1}");
             Assert.Equal(FlyBalance.Thrust[1] * run.Settings.SlingshotMultiplier, play.Game.Motor.Thrust.magnitude, 1);
         }
+
+        [Fact]
+        public void J16_DebugPanelShowsFiguresAndAnswersItsButtons()
+        {
+            var play = new Play().Started();
+            var director = play.Run.Director;
+            play.Player.Key("d");
+            Assert.True(play.Shows("FLY DEBUG · 0.0 s · stage 1"));
+            play.ClickOn("3");
+            Assert.Equal(play.Run.Settings.ChainUnlock, director.RunTime, 1);
+            play.Player.Frame();
+            // The pulse that the unlock brought scrolls away, leaving room ahead.
+            play.Run.Course.Scroll(2000);
+            play.ClickOn("Spawn food chain");
+            play.Player.Frame();
+            Assert.True(play.Shows("Situation: FoodChain · Chain reserved ahead"));
+            play.ClickOn("Spawn pulse / combination");
+            play.Player.Frame();
+            Assert.True(play.Shows("Locked or space occupied — retry"));
+            play.ClickOn("Activate golden mode");
+            Assert.True(play.Run.GoldenRemaining > 0);
+            play.ClickOn("Show pickup circles / full routes / audio radii");
+            play.Player.Frame();
+            Assert.True(play.Shows("[ ] Show pickup circles"));
+            play.Player.Key("d");
+            Assert.False(play.Shows("FLY DEBUG"));
+        }
+
+        [Fact]
+        public void J17_LiveSettingsApplyTypedNumbersSanitised()
+        {
+            var play = new Play().Started();
+            play.Player.Key("f2");
+            play.Find("LIVE SETTINGS · seconds / logical pixels");
+            float y = play.Find("ChainMin")[1];
+            play.Player.Click(1100, y + 5);
+            play.Player.Type("6");
+            Assert.Equal(6, play.Run.Settings.ChainMin);
+            play.Player.Type("six");
+            Assert.Equal(6, play.Run.Settings.ChainMin);
+            play.Player.Type("2");
+            Assert.Equal(4, play.Run.Settings.ChainMin);
+        }
+
+        [Fact]
+        public void J18_MusicAndBuzzFollowTheGearAndPickupsSound()
+        {
+            var play = new Play().Started();
+            play.Player.Sounds();
+            play.Player.Key("3");
+            play.Player.Frames(90);
+            var sounds = play.Player.Sounds();
+            Assert.Contains(sounds, l => l.StartsWith("playing background1_fast_strong volume 0.2"));
+            Assert.DoesNotContain(sounds, l => l.StartsWith("playing background1_fast_light"));
+            Assert.Contains(sounds, l => l.StartsWith("playing fly_fast_nn volume 0.3"));
+            Assert.Contains(sounds, l => l.StartsWith("playing fly_slow_nn volume 0.000"));
+            play.Run.Course.Food.Add(new KitchenObject(play.Game.Motor.Position.x, play.Game.Motor.Position.y, KitchenItem.Crumb));
+            play.Player.Frame();
+            sounds = play.Player.Sounds();
+            Assert.Contains(sounds, l => l.StartsWith("started point"));
+            Assert.Contains(sounds, l => l.StartsWith("started record1") && l.EndsWith("(one-shot)"));
+        }
+
+        [Fact]
+        public void J19_LetterboxedLayoutShakesOnAHit()
+        {
+            var play = new Play();
+            play.Player.Size(1920, 1200);
+            Assert.Equal(new float[] { 915, 728, 675, 72 }, play.Find("Начать"));
+            play.ClickOn("Начать");
+            Assert.Equal(State.Play, play.Run.State);
+            KitchenObject lamp = play.Run.Course.Hazards.First(h => h.IsLight);
+            float[] Drift() { Rect art = KitchenArtwork.Bounds(lamp.Kind, lamp.Position); float[] drawn = play.Find("FLY/Lamp"); return new[] { drawn[0] - art.x, drawn[1] - art.y }; }
+            play.Player.Size(1280, 720);
+            Assert.All(Drift(), d => Assert.InRange(d, -1, 1));
+            FlyIntoFruit(play, 3);
+            Assert.Contains(Drift(), d => Mathf.Abs(d) > 1);
+        }
     }
 }
