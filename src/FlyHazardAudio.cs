@@ -41,7 +41,7 @@ namespace FlyPrototype
             var heard = new List<KitchenObject>();
             if (run.State == FlySimulation.RunState.Play)
                 foreach (var h in run.Course.Hazards) if (Volume(run, h) > 0f) heard.Add(h);
-            heard.Sort((a, b) => Volume(run, b).CompareTo(Volume(run, a)));
+            heard.Sort((a, b) => KitchenArtwork.HazardDistance(a, run.Motor.Position).CompareTo(KitchenArtwork.HazardDistance(b, run.Motor.Position)));
             if (heard.Count > run.Settings.HazardMaxSimultaneousLoops) heard.RemoveRange(run.Settings.HazardMaxSimultaneousLoops, heard.Count - run.Settings.HazardMaxSimultaneousLoops);
             for (int i = 0; i < owners.Length; i++) if (owners[i] != null && !heard.Contains(owners[i])) owners[i] = null;
             foreach (var h in heard)
@@ -52,7 +52,8 @@ namespace FlyPrototype
                 sources[free].Stop(); sources[free].volume = 0;
                 sources[free].clip = clips.TryGetValue(Loop(h.Kind), out var clip) ? clip : null;
             }
-            NearestVolume = heard.Count > 0 ? Volume(run, heard[0]) : 0f;
+            NearestVolume = 0f;
+            foreach (var h in heard) NearestVolume = Mathf.Max(NearestVolume, Volume(run, h));
             float blend = 1 - Mathf.Exp(-dt * 8);
             for (int i = 0; i < sources.Length; i++)
             {
