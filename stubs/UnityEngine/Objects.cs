@@ -8,14 +8,13 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
-    public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1 }
+    public enum HideFlags { HideAndDontSave = 61 }
+    public enum RuntimeInitializeLoadType { AfterSceneLoad = 0 }
 
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
-        public RuntimeInitializeLoadType loadType { get; }
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { }
     }
 
     public class Object
@@ -178,7 +177,7 @@ namespace UnityEngine
                 {
                     // The PNG header holds the width and height, big-endian, at bytes 16 and 20.
                     byte[] head = new byte[24];
-                    using (var stream = File.OpenRead(file + ".png")) stream.Read(head, 0, 24);
+                    using (var stream = File.OpenRead(file + ".png")) stream.ReadExactly(head, 0, 24);
                     found = new Texture2D(path, head[16] << 24 | head[17] << 16 | head[18] << 8 | head[19], head[20] << 24 | head[21] << 16 | head[22] << 8 | head[23]);
                 }
                 else if (typeof(T) == typeof(AudioClip) && File.Exists(file + ".wav")) found = new AudioClip(Path.GetFileName(path), WaveLength(File.ReadAllBytes(file + ".wav")));
