@@ -67,7 +67,6 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
-        public Transform transform => gameObject.transform;
         public T GetComponent<T>() where T : Component => gameObject.GetComponent<T>();
         public T[] GetComponents<T>() where T : Component => gameObject.GetComponents<T>();
         /// <summary>Calls the method of that name on the component, public or not, as Unity's messages do.</summary>
@@ -97,8 +96,8 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public virtual int width { get; protected set; }
-        public virtual int height { get; protected set; }
+        public int width { get; protected set; }
+        public int height { get; protected set; }
     }
 
     public enum TextureFormat { RGBA32 = 4 }
