@@ -56,7 +56,7 @@ namespace FlyPrototype
         public float FoodPickupRadius => 26f * Settings.FoodPickupRadiusMultiplier;
         public string GearHint { get; private set; } = "";
         public string Reason { get; private set; } = "";
-        public bool SwatterIncoming { get; private set; }
+        public bool SwatterIncoming => Swatters.Exists(w => w.Age < w.Warning);
         public Vector2 LastImpactPoint { get; private set; }
         public KitchenObject LastImpactObject { get; private set; }
 
@@ -74,7 +74,7 @@ namespace FlyPrototype
             Lives = FlyBalance.MaxLives; Score = 0; Stage = 0; Required = FlyBalance.Required(Stage);
             Checkpoint = FlyBalance.CheckDistance; CheckpointScore = 0;
             CheckpointFlash = GoldenRemaining = GoldenBlend = Invulnerable = ZonePulse = swatterClock = 0f;
-            ScrollSpeed = Director.BaseScroll; Zone = goldenSpawnsSeen = 0; goldenActivated = SwatterIncoming = false;
+            ScrollSpeed = Director.BaseScroll; Zone = goldenSpawnsSeen = 0; goldenActivated = false;
             GearHint = Reason = ""; LastImpactPoint = Vector2.zero; LastImpactObject = null;
             State = play ? RunState.Play : RunState.Menu;
         }
@@ -208,10 +208,10 @@ namespace FlyPrototype
         private string Hint(Vector2 pull)
         {
             if (Course.Distance < Settings.TutorialDistance * 100f) return "Скорость — клавиши 1, 2, 3";
-            if (Zone == 0 || FlyBalance.Thrust[Motor.Gear] > pull.magnitude) return "";
-            int gear = Motor.Gear;
-            while (gear < 3 && FlyBalance.Thrust[gear] <= pull.magnitude) gear++;
-            return "Тянет! Включи скорость " + gear;
+            // The lowest gear whose thrust beats the pull, when the fly's own can't.
+            if (Zone > 0 && FlyBalance.Thrust[Motor.Gear] <= pull.magnitude)
+                for (int gear = Motor.Gear + 1; gear <= 3; gear++) if (FlyBalance.Thrust[gear] > pull.magnitude) return "Тянет! Включи скорость " + gear;
+            return "";
         }
 
         private void StepSwatters(ref TickEvent e, float dt)
@@ -220,7 +220,7 @@ namespace FlyPrototype
             if (Course.Distance >= Settings.TutorialDistance * 100f)
             {
                 swatterClock += dt;
-                if (swatterClock >= Settings.SwatterInterval(Course.Distance) && !Swatters.Exists(w => w.Age < w.Warning))
+                if (swatterClock >= Settings.SwatterInterval(Course.Distance) && !SwatterIncoming)
                 {
                     swatterClock = 0f;
                     Swatters.Add(CreateSwatter());
@@ -238,7 +238,6 @@ namespace FlyPrototype
                 }
                 if (w.Age >= w.Lifetime) Swatters.RemoveAt(i);
             }
-            SwatterIncoming = Swatters.Exists(w => w.Age < w.Warning);
         }
 
         private Swatter CreateSwatter()
