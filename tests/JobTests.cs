@@ -325,6 +325,11 @@ namespace FlyPrototype.Tests
             play.ClickOn("Spawn pulse / combination");
             play.Player.Frame();
             Assert.True(play.Shows("Locked or space occupied — retry"));
+            play.Run.Course.Scroll(2000);
+            play.Player.Frame();
+            play.ClickOn("Spawn moving food");
+            play.Player.Frame();
+            Assert.True(play.Shows("Situation: MovingFood · Moving food reserved ahead"));
             play.ClickOn("Activate golden mode");
             Assert.True(play.Run.GoldenRemaining > 0);
             play.ClickOn("Show pickup circles / full routes / audio radii");
