@@ -25,7 +25,7 @@ namespace FlyPrototype
         }
         public static Vector2 Extents(KitchenObject food)
         {
-            Vector2 half = new Vector2(Mathf.Abs(food.PathHalfExtents.x), Mathf.Abs(food.PathHalfExtents.y));
+            Vector2 half = food.PathHalfExtents;
             switch (food.Motion)
             {
                 case FoodMotion.Horizontal: return new Vector2(half.x, 0f);
@@ -66,11 +66,8 @@ namespace FlyPrototype
                 {
                     case ChainShape.S: y = Middle + amplitude * (1f - 2f * FlyBalance.Smooth(u)); break;
                     case ChainShape.LongArc: y = Middle + amplitude * (1f - 2f * Mathf.Sin(u * Mathf.PI)); break;
-                    case ChainShape.Bypass:
-                        y = Middle;
-                        // Round the hazard on the arc of the clearance, back to the middle at both ends.
-                        if (hazard != null) { float dx = x - hazard.Position.x; y = Mathf.Max(Middle, hazard.Position.y + Mathf.Sqrt(Mathf.Max(0f, clearance * clearance - dx * dx))); }
-                        break;
+                    // Round the hazard on the arc of the clearance, back to the middle at both ends.
+                    case ChainShape.Bypass: y = Mathf.Max(Middle, hazard.Position.y + Mathf.Sqrt(Mathf.Max(0f, clearance * clearance - (x - hazard.Position.x) * (x - hazard.Position.x)))); break;
                     default: y = Middle + amplitude * Mathf.Sin(u * cycles * 2f * Mathf.PI); break;
                 }
                 samples.Add(new Vector2(x, Mathf.Min(y, 674f)));
@@ -87,11 +84,9 @@ namespace FlyPrototype
             int segment = 1;
             for (int k = 0; k < length; k++)
             {
-                float target = length == 1 ? 0f : along[along.Length - 1] * k / (length - 1);
+                float target = along[along.Length - 1] * k / (length - 1);
                 while (segment < samples.Count - 1 && along[segment] < target) segment++;
-                if (samples.Count == 1) { points.Add(samples[0]); continue; }
-                float piece = along[segment] - along[segment - 1];
-                points.Add(Vector2.Lerp(samples[segment - 1], samples[segment], piece > 0f ? (target - along[segment - 1]) / piece : 1f));
+                points.Add(Vector2.Lerp(samples[segment - 1], samples[segment], (target - along[segment - 1]) / (along[segment] - along[segment - 1])));
             }
             return points;
         }
