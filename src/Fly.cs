@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using UnityEngine;
@@ -13,6 +14,7 @@ namespace FlyPrototype
         private readonly FieldInfo[] fields = typeof(ProgressionSettings).GetFields(BindingFlags.Instance|BindingFlags.Public);
         private string feedback = "D — debug · F2 — настройки";
         private Vector2 scroll, settingsScroll;
+        private readonly Dictionary<string, string> typed = new Dictionary<string, string>();
         public bool ShowFoodGeometry = true;
 
         public void ReadKeys()
@@ -81,10 +83,13 @@ namespace FlyPrototype
                 GUILayout.BeginHorizontal();
                 GUILayout.Label(field.Name, GUILayout.Width(260f));
                 var original = Convert.ToString(field.GetValue(settings),CultureInfo.InvariantCulture);
-                var edited = GUILayout.TextField(original,GUILayout.Width(120f));
+                // The typed text stays shown while it is a number half-typed ("-", "1.") or still
+                // reads as the value, so a redraw does not drop a trailing point or a lone minus.
+                if (!typed.TryGetValue(field.Name,out var shown) || !float.TryParse(shown+"0",NumberStyles.Float,CultureInfo.InvariantCulture,out _) || (float.TryParse(shown,NumberStyles.Float,CultureInfo.InvariantCulture,out var typedValue) && typedValue!=Convert.ToSingle(field.GetValue(settings)))) shown = original;
+                var edited = typed[field.Name] = GUILayout.TextField(shown,GUILayout.Width(120f));
                 // Writes only on a real edit that parses as a finite invariant-culture number, so
                 // redrawing never rewrites values and a half-typed entry is ignored.
-                if (edited!=original && float.TryParse(edited,NumberStyles.Float,CultureInfo.InvariantCulture,out var value) && !float.IsNaN(value) && !float.IsInfinity(value))
+                if (edited!=shown && float.TryParse(edited,NumberStyles.Float,CultureInfo.InvariantCulture,out var value) && !float.IsNaN(value) && !float.IsInfinity(value))
                 {
                     // Int fields truncate toward zero, so 2.9 becomes 2.
                     if (field.FieldType == typeof(int)) field.SetValue(settings,(int)value);

@@ -353,6 +353,11 @@ namespace FlyPrototype.Tests
             Assert.Equal(6, play.Run.Settings.ChainMin);
             play.Player.Type("2");
             Assert.Equal(4, play.Run.Settings.ChainMin);
+            // Typed key by key, a lone minus and a trailing point stay in the field.
+            y = play.Find("PulseUnlock")[1];
+            play.Player.Click(1100, y + 5);
+            foreach (string keys in new[] { "-", "1", "1.", "1.5" }) { play.Player.Type(keys); play.Player.Frame(); Assert.Contains($"field 1079 {y} 120 18 {keys}", play.Player.Screen()); }
+            Assert.Equal(1.5f, play.Run.Settings.PulseUnlock);
         }
 
         [Fact]
