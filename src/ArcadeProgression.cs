@@ -177,7 +177,7 @@ namespace FlyPrototype
             if (p.y - sweep < 130f || p.y + sweep > 675f) return false;
             // The clearance around a hazard grows by its vertical trap amplitude when it moves,
             // plus a margin of 28.
-            foreach (var h in run.Course.Hazards) if (KitchenArtwork.HazardDistance(h, p) < (outsideFields ? h.MaxOuterRadius : 150f * h.BaseRadiusScale) + (h.MovingTrap ? h.TrapAmplitude : 0f) + sweep + 28f) return false;
+            foreach (var h in run.Course.Hazards) if (KitchenArtwork.HazardDistance(h, p) < (outsideFields ? h.MaxOuterRadius : FlyBalance.InnerRadius * h.BaseRadiusScale) + (h.MovingTrap ? h.TrapAmplitude : 0f) + sweep + 28f) return false;
             foreach (var o in run.Course.Obstacles) if (Vector2.Distance(o.Position, p) < KitchenArtwork.SolidRadius(o) + sweep + 30f) return false;
             foreach (var deco in run.Course.Decorations) if (KitchenCourse.SpoonOverlaps(deco, p, 30f + sweep)) return false;
             return true;
@@ -221,7 +221,7 @@ namespace FlyPrototype
             // it.
             int requestedBaseLength = run.Course.Distance / 100f < s.ChainLongDistance ? Mathf.Min(6, s.ChainMax) : s.ChainMax;
             int length = random.Next(s.ChainMin, Mathf.Max(s.ChainMin, requestedBaseLength) + 1);
-            float widestPulse = 280f * s.RadiusAt(run.Course.Distance) * 2f + 130f;
+            float widestPulse = FlyBalance.OuterRadius * s.RadiusAt(run.Course.Distance) * 2f + 130f;
             float span = isMoving ? Mathf.Max(1100f, s.MovingFoodPathWidth + 400f) : kind == SituationKind.TwinLights ? widestPulse + 600f : Mathf.Max(620f, (length - 1) * s.ChainSpacing + 140f);
             // The reservation runs from 90 units before the start to 180 units past the span. Any
             // replaceable hazard, obstacle or decoration overlapping that range is removed before

@@ -11,7 +11,7 @@ namespace FlyPrototype
         public const int LegCount = 4;
         public int Remaining { get; private set; } = LegCount;
         public Color Tint = Color.white;
-        private readonly bool[] attached = new bool[4];
+        private readonly bool[] attached = new bool[LegCount];
         private float phase;
         private float legPhase;
         private float speed;
@@ -158,7 +158,7 @@ namespace FlyPrototype
             // Wings are drawn first and the body last, so the body covers the wing and leg roots.
             Part(1,position+Rotate(new Vector2(-4,-7)*scale,angle),angle+WingAngle(0),.064f*scale,1);
             Part(2,position+Rotate(new Vector2(4,-7)*scale,angle),angle+WingAngle(1),.064f*scale,1);
-            for (int piece=0;piece<4;piece++) if(attached[piece])Part(legParts[piece],position+Rotate(Mount(piece)*scale,angle),angle+LegAngle(piece),LegScale(piece)*scale);
+            for (int piece=0;piece<LegCount;piece++) if(attached[piece])Part(legParts[piece],position+Rotate(Mount(piece)*scale,angle),angle+LegAngle(piece),LegScale(piece)*scale);
             Part(0,position,angle,.067f*scale);
         }
         public void DrawDebris(){ foreach(var d in debris)Part(legParts[d.Index],d.Position,d.Angle,LegScale(d.Index)); }

@@ -147,12 +147,12 @@ namespace FlyPrototype
             // frame. The 1e-7 tolerance lets a frame of exactly 1/120 s still run one step despite
             // float rounding. The loop also stops as soon as the state leaves Play, so steps never
             // run after death.
-            while (accumulator + 1e-7f >= 1f / 120f && Run.State == FlySimulation.RunState.Play)
+            while (accumulator + 1e-7f >= FlyBalance.Step && Run.State == FlySimulation.RunState.Play)
             {
-                Simulate(input.Position, 1f / 120f);
+                Simulate(input.Position, FlyBalance.Step);
                 // Clamped at zero so float drift cannot push the accumulator negative and delay
                 // the next step.
-                accumulator = Mathf.Max(0, accumulator - 1f / 120f);
+                accumulator = Mathf.Max(0, accumulator - FlyBalance.Step);
             }
         }
         /// <summary>
@@ -164,7 +164,7 @@ namespace FlyPrototype
         {
             while (dt > 0f && Run.State == FlySimulation.RunState.Play)
             {
-                float step = Mathf.Min(dt, 1f / 120f); dt -= step;
+                float step = Mathf.Min(dt, FlyBalance.Step); dt -= step;
                 FlySimulation.TickEvent first = Run.Tick(target, step);
                 anatomy.Step(Run, step);
                 goldenAnatomy.AnimateBonus(step);
@@ -487,7 +487,7 @@ namespace FlyPrototype
             DrawGoalFill(goalFoodFill, new Rect(panelRect.x + 24 * sx, panelRect.y + 98 * sy, 860 * sx, 35 * sy), Mathf.Clamp01(eaten / (float)required));
             // The distance bar counts down the last 15000 units, which is 150 m, before the
             // checkpoint.
-            DrawGoalFill(goalDistanceFill, new Rect(panelRect.x + 24 * sx, panelRect.y + 140 * sy, 860 * sx, 11 * sy), 1 - Mathf.Clamp01((Run.Checkpoint - Course.Distance) / 15000f));
+            DrawGoalFill(goalDistanceFill, new Rect(panelRect.x + 24 * sx, panelRect.y + 140 * sy, 860 * sx, 11 * sy), 1 - Mathf.Clamp01((Run.Checkpoint - Course.Distance) / FlyBalance.CheckDistance));
         }
         private void DrawGoalFill(Texture2D texture, Rect rect, float fraction)
         {
@@ -510,7 +510,7 @@ namespace FlyPrototype
                 Label(names[i], x, 12, 200, 10, Hex("6B879A"), TextAnchor.MiddleCenter, 22);
                 if (i < 3) Label(values[i], x, 33, 200, 34, Ink, TextAnchor.MiddleCenter, 51, true);
             }
-            for (int i = 0; i < 4; i++) Art(lifeLeg, new Rect(815 + i * 25, 39, 23, 36), i < Run.Lives ? 1 : .18f);
+            for (int i = 0; i < FlyBalance.MaxLives; i++) Art(lifeLeg, new Rect(815 + i * 25, 39, 23, 36), i < Run.Lives ? 1 : .18f);
             buttonStyle.font = titleFont;
             // The gear button cycles 1 → 2 → 3 → 1, and only during play.
             if (Button(new Rect(980, 33, 200, 51), Motor.Gear.ToString(), Paper, Ink, 34) && Run.State == FlySimulation.RunState.Play) Motor.Gear = (Motor.Gear % 3) + 1;

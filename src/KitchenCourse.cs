@@ -30,7 +30,7 @@ public sealed class KitchenCourse{
  /// Portions per food item scale with the requirement of the 15000-unit band it sits in; for
  /// example, a requirement of 20 gives ceil((30+6)/24) = 2, and never fewer than 1.
  /// </summary>
- public int FoodPortions(float worldX){int bi=Mathf.Max(0,Mathf.FloorToInt(worldX/15000f));int need=Mathf.Max(1,Mathf.CeilToInt((FlyBalance.Required(bi)*1.5f+6)/24f));return need;}
+ public int FoodPortions(float worldX){int bi=Mathf.Max(0,Mathf.FloorToInt(worldX/FlyBalance.CheckDistance));int need=Mathf.Max(1,Mathf.CeilToInt((FlyBalance.Required(bi)*1.5f+6)/24f));return need;}
  /// <summary>
  /// Chunks close up with distance: 900 below 20000, 650 below 30000, then 580.
  /// </summary>
@@ -47,7 +47,7 @@ public sealed class KitchenCourse{
   /// With a director, spacing grows to at least twice the scaled hazard radius plus 130; radius
   /// scale 1 gives 690.
   /// </summary>
-  public float SafeSpacing=>Director==null?ChunkSpacing(nextChunk+Distance):Mathf.Max(Director.ChunkSpacing,280f*Director.Settings.RadiusAt(Distance)*2+130f);
+  public float SafeSpacing=>Director==null?ChunkSpacing(nextChunk+Distance):Mathf.Max(Director.ChunkSpacing,FlyBalance.OuterRadius*Director.Settings.RadiusAt(Distance)*2+130f);
   /// <summary>
   /// Keeps chunks generated until the next chunk start lies at least 3000 ahead of the screen
   /// origin.

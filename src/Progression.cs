@@ -113,7 +113,7 @@ public sealed class DifficultyDirector
     /// Scroll speed holds at 65 until GoldenUnlock, then eases toward MaxBaseScroll over 240
     /// seconds divided by growth. 65 is also the lower bound of MaxBaseScroll in Sanitize.
     /// </summary>
-    public float BaseScroll=>Mathf.Lerp(65f,Settings.MaxBaseScroll,FlyBalance.Smooth((RunTime-Settings.GoldenUnlock)*Settings.DifficultyGrowth/240));
+    public float BaseScroll=>Mathf.Lerp(FlyBalance.BaseScroll,Settings.MaxBaseScroll,FlyBalance.Smooth((RunTime-Settings.GoldenUnlock)*Settings.DifficultyGrowth/240));
     /// <summary>
     /// Chunk spacing starts at 1100 and tightens toward MinChunkSpacing. Sanitize allows
     /// MinChunkSpacing up to 1200, so with a large setting the spacing actually widens over time.
@@ -132,7 +132,7 @@ public sealed class DifficultyDirector
     /// Reset sets RunTime to 0 and puts the scroll back to the 65 starting value used by
     /// BaseScroll.
     /// </summary>
-    public void Reset(){RunTime=0;CurrentScrollSpeed=65;}
+    public void Reset(){RunTime=0;CurrentScrollSpeed=FlyBalance.BaseScroll;}
     /// <summary>
     /// Negative dt is ignored, so RunTime never goes backward through Step.
     /// </summary>
