@@ -238,9 +238,9 @@ namespace FlyPrototype
                 run.Course.Hazards.Add(hazard);
                 if (kind == SituationKind.TwinLights)
                 {
-                    var nextPulse = run.Course.CreateHazard(start + 300f + widestPulse, 180f, KitchenItem.Zapper, 32f);
-                    nextPulse.Pulsing = true; nextPulse.MotionAge = 3f;
-                    run.Course.Hazards.Add(nextPulse);
+                    var twin = run.Course.CreateHazard(start + 300f + widestPulse, 180f, KitchenItem.Zapper, 32f);
+                    twin.Pulsing = true; twin.MotionAge = 3f;
+                    run.Course.Hazards.Add(twin);
                 }
                 // The check covers the hazard's inner radius plus its swing amplitude, so a moving
                 // trap never reaches above 650.
@@ -250,10 +250,10 @@ namespace FlyPrototype
             var collection = new List<KitchenObject>();
             if (isChain)
             {
-                float comboUnlocked = run.Course.Distance / 100f;
-                ChainShape shape = comboUnlocked < 50f
+                float metres = run.Course.Distance / 100f;
+                ChainShape shape = metres < 50f
                     ? (chainShape % 2 == 0 ? ChainShape.Wave : ChainShape.S)
-                    : comboUnlocked < 100f
+                    : metres < 100f
                         ? (ChainShape)(chainShape % 3) : (ChainShape)(chainShape % 4);
                 // When a hazard shares the set-piece, the chain always takes the bypass shape,
                 // whatever the rotation would give.

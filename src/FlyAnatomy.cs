@@ -77,9 +77,9 @@ namespace FlyPrototype
             speed = Mathf.Lerp(speed, Mathf.Clamp01(run.Motor.Velocity.magnitude / 385f), blend);
             // Turn rate in radians per second; DeltaAngle wraps across 360, and the dt floor
             // avoids dividing by zero on a zero-length frame.
-            float facingTarget = Mathf.DeltaAngle(previousFacing * Mathf.Rad2Deg, run.Motor.Facing * Mathf.Rad2Deg) * Mathf.Deg2Rad / Mathf.Max(dt, .0001f);
+            float turnRate = Mathf.DeltaAngle(previousFacing * Mathf.Rad2Deg, run.Motor.Facing * Mathf.Rad2Deg) * Mathf.Deg2Rad / Mathf.Max(dt, .0001f);
             previousFacing = run.Motor.Facing;
-            turn = Mathf.Lerp(turn, Mathf.Clamp(facingTarget / 4f, -1f, 1f), blend);
+            turn = Mathf.Lerp(turn, Mathf.Clamp(turnRate / 4f, -1f, 1f), blend);
             Vector2 side = new Vector2(-Mathf.Sin(run.Motor.Facing), Mathf.Cos(run.Motor.Facing));
             slip = Mathf.Lerp(slip, Mathf.Clamp(Vector2.Dot(run.Motor.Velocity, side) / 200f, -1f, 1f), blend);
             lean = Mathf.Lerp(lean, turn * 8f + slip * 10f, 1f - Mathf.Exp(-dt * 7f));
@@ -138,7 +138,7 @@ namespace FlyPrototype
         private void Part(int index,Vector2 root,float angle,float scale,float alpha=1f)
         {
             Texture2D t=textures[index]; if(t==null)return;
-            Matrix4x4 old=GUI.matrix,m=FlyView.RotateAt(old,root,angle); Color old2=GUI.color; GUI.matrix=m;
+            Matrix4x4 old=GUI.matrix,m=FlyView.RotateAt(old,root,angle); Color oldColor=GUI.color; GUI.matrix=m;
             GUI.color=index==0?new Color(Tint.r,Tint.g,Tint.b,alpha):new Color(1,1,1,alpha);
             // Built-in rear leg art is drawn in two slices split at pixel row 54, each placed from
             // the same pivot.
@@ -146,7 +146,7 @@ namespace FlyPrototype
                 Region(t,root,pivots[index],scale,new Rect(index==7?100:0,0,index==7?t.width-100:100,54));
                 Region(t,root,pivots[index],scale,new Rect(0,54,t.width,t.height-54));
             } else GUI.DrawTexture(new Rect(root.x-pivots[index].x*scale,root.y-pivots[index].y*scale,t.width*scale,t.height*scale),t);
-            GUI.matrix=old; GUI.color=old2;
+            GUI.matrix=old; GUI.color=oldColor;
         }
         /// <summary>
         /// Only advances the wing phase at a fixed fast rate; leg phase and debris are left alone.

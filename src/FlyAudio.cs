@@ -65,15 +65,15 @@ namespace FlyPrototype
                 if (loaded != null) clips[name] = loaded;
                 else Debug.LogWarning("Missing FLY audio: " + name);
             }
-            var root=host.transform.Find("FLY Audio");var object0=root==null?new GameObject("FLY Audio"):root.gameObject;if(root==null)object0.transform.SetParent(host.transform,false);
-            for(int i=0;i<MusicTracks.Length;i++){musicSources[i]=Channel(object0,i==0?"Music":"Music "+i,MusicTracks[i],true);musicSources[i].pitch=1f;if(i!=0)musicSources[i].Stop();}
+            var root=host.transform.Find("FLY Audio");var audioRoot=root==null?new GameObject("FLY Audio"):root.gameObject;if(root==null)audioRoot.transform.SetParent(host.transform,false);
+            for(int i=0;i<MusicTracks.Length;i++){musicSources[i]=Channel(audioRoot,i==0?"Music":"Music "+i,MusicTracks[i],true);musicSources[i].pitch=1f;if(i!=0)musicSources[i].Stop();}
             musicSources[0].volume=.14f;
-            effects=Channel(object0,"Effects",null,false);effects.volume=.65f;
-            for(int i=0;i<3;i++)flights[i]=Channel(object0,"Flight "+(i+1),Clips[i+1],true);
+            effects=Channel(audioRoot,"Effects",null,false);effects.volume=.65f;
+            for(int i=0;i<3;i++)flights[i]=Channel(audioRoot,"Flight "+(i+1),Clips[i+1],true);
             // Leftover "Light" and "Bait" children are stopped and removed from the audio root.
-            foreach(string name in new string[]{"Light","Bait"}){var old=object0.transform.Find(name);if(old!=null){var source=old.GetComponent<AudioSource>();if(source!=null)source.Stop();Object.Destroy(old.gameObject);}}
-            for(int i=0;i<3;i++){collectibles[i]=Channel(object0,"Collectible "+i,null,false);collectibles[i].volume=.65f;}
-            leg=Channel(object0,"Leg detachment",null,false);hazards=new FlyHazardAudio(object0.transform,clips);
+            foreach(string name in new string[]{"Light","Bait"}){var old=audioRoot.transform.Find(name);if(old!=null){var source=old.GetComponent<AudioSource>();if(source!=null)source.Stop();Object.Destroy(old.gameObject);}}
+            for(int i=0;i<3;i++){collectibles[i]=Channel(audioRoot,"Collectible "+i,null,false);collectibles[i].volume=.65f;}
+            leg=Channel(audioRoot,"Leg detachment",null,false);hazards=new FlyHazardAudio(audioRoot.transform,clips);
         }
         public void Reset(){struck.Clear();announced=recordPlayed=false;lastStage=0;lastBonus=-10f;if(effects!=null)effects.Stop();if(leg!=null)leg.Stop();foreach(var s in collectibles)if(s!=null)s.Stop();}
         private void Play(string name, float gain = 1f)
@@ -124,7 +124,7 @@ namespace FlyPrototype
             if (paused) return;
             // During play the music layer follows the motor gear, clamped to 1..3; any other state
             // uses the base track 0.
-            bool mainSpeed=run.State==FlySimulation.RunState.Play;int target=mainSpeed?Mathf.Clamp(run.Motor.Gear,1,3):0;
+            bool playing=run.State==FlySimulation.RunState.Play;int target=playing?Mathf.Clamp(run.Motor.Gear,1,3):0;
             if(target!=musicBlend.Target){
                 // A layer starting from silence begins at the same fraction of its clip as the
                 // loudest playing layer, keeping the tracks in step when they cross-fade.
@@ -132,13 +132,13 @@ namespace FlyPrototype
                 musicBlend.Select(target);
             }
             musicBlend.Step(dt,run.Settings.MusicCrossfadeSeconds);
-            musicLevel=Mathf.Lerp(musicLevel,mainSpeed?.2f:.14f,1-Mathf.Exp(-dt*8));float level=musicLevel;
+            musicLevel=Mathf.Lerp(musicLevel,playing?.2f:.14f,1-Mathf.Exp(-dt*8));float level=musicLevel;
             // Silent non-target layers are stopped so only audible layers keep playing.
             for(int i=0;i<4;i++)if(musicSources[i]!=null){musicSources[i].volume=level*musicBlend.Gains[i];if(musicBlend.Gains[i]<=0&&i!=musicBlend.Target&&musicSources[i].isPlaying)musicSources[i].Stop();}
             float blend=1-Mathf.Exp(-dt*8);
             // Only the buzz loop matching the current gear is audible; golden time raises the
             // pitch to 1.15.
-            for(int i=0;i<3;i++)if(flights[i]!=null){float buzz=mainSpeed&&run.Motor.Gear==i+1?run.Settings.FlyBuzzVolume:0f;flights[i].volume=Mathf.Lerp(flights[i].volume,buzz,blend);flights[i].pitch=Mathf.Lerp(flights[i].pitch,run.GoldenRemaining>0?1.15f:1f,blend);}
+            for(int i=0;i<3;i++)if(flights[i]!=null){float buzz=playing&&run.Motor.Gear==i+1?run.Settings.FlyBuzzVolume:0f;flights[i].volume=Mathf.Lerp(flights[i].volume,buzz,blend);flights[i].pitch=Mathf.Lerp(flights[i].pitch,run.GoldenRemaining>0?1.15f:1f,blend);}
         }
     }
 }

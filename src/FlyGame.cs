@@ -165,19 +165,19 @@ namespace FlyPrototype
             while (dt > 0f && Run.State == FlySimulation.RunState.Play)
             {
                 float step = Mathf.Min(dt, FlyBalance.Step); dt -= step;
-                FlySimulation.TickEvent first = Run.Tick(target, step);
+                FlySimulation.TickEvent result = Run.Tick(target, step);
                 anatomy.Step(Run, step);
                 goldenAnatomy.AnimateBonus(step);
                 paintVfx.Step(Motor.Position, Course.Distance, step, Motor.Facing);
                 // Computed before the best score is updated below, so audio hears of the new
                 // record on the same step that sets it.
-                bool newRecord = first.Collected && Score > best;
-                gameAudio?.Tick(Run, first, newRecord);
+                bool newRecord = result.Collected && Score > best;
+                gameAudio?.Tick(Run, result, newRecord);
                 // The best score is written to PlayerPrefs immediately, so a record survives a
                 // crash or a forced quit mid-run.
-                if (first.Collected && Score > best) { best = Score; PlayerPrefs.SetInt("FLY.arcade.best", best); PlayerPrefs.Save(); }
+                if (result.Collected && Score > best) { best = Score; PlayerPrefs.SetInt("FLY.arcade.best", best); PlayerPrefs.Save(); }
                 // Starts the screen shake. OnGUI decays it to zero over 0.25 s after this moment.
-                if (first.Hit || first.Died) hitTime = clock;
+                if (result.Hit || result.Died) hitTime = clock;
             }
         }
         private void OnGUI()
@@ -185,17 +185,17 @@ namespace FlyPrototype
             // disc is created in EnsureResources. If it is missing, resources are not ready and
             // nothing is drawn.
             if (disc == null) return;
-            Event facts = Event.current;
+            Event current = Event.current;
             // Pointer input is taken only during play and only inside the playfield band from y =
             // 96 to 720 in layout units, so moving over the HUD header does not steer the fly. A
             // repaint also reads the pointer when the input reports it changed without a mouse
             // event.
             if (Run.State == FlySimulation.RunState.Play &&
-                (facts.type == EventType.MouseMove || facts.type == EventType.MouseDrag ||
-                 facts.type == EventType.MouseDown || (facts.type == EventType.Repaint && input.PointerChanged)) &&
-                facts.mousePosition.y >= offset.y + 96 * scale &&
-                facts.mousePosition.y <= offset.y + 720 * scale)
-                input.ReadPointer(facts.mousePosition, scale, offset);
+                (current.type == EventType.MouseMove || current.type == EventType.MouseDrag ||
+                 current.type == EventType.MouseDown || (current.type == EventType.Repaint && input.PointerChanged)) &&
+                current.mousePosition.y >= offset.y + 96 * scale &&
+                current.mousePosition.y <= offset.y + 720 * scale)
+                input.ReadPointer(current.mousePosition, scale, offset);
             // Styles are rebuilt lazily here because GUI.skin may only be read inside OnGUI.
             // EnsureResources nulls them so they pick up reloaded fonts.
             if (labelStyle == null)
@@ -403,8 +403,8 @@ namespace FlyPrototype
             {
                 int random = (h.ArtSeed / 7 + i * 137) % 997;
                 float angle = random % 360 * Mathf.Deg2Rad;
-                float min = KitchenArtwork.HazardRadius(h) + 18 + random % 26;
-                Vector2 p = h.Position + new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * min;
+                float distance = KitchenArtwork.HazardRadius(h) + 18 + random % 26;
+                Vector2 p = h.Position + new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * distance;
                 if (smear)
                 {
                     // On flypaper the flies are spread evenly along a 210-pixel vertical strip
@@ -564,8 +564,8 @@ namespace FlyPrototype
             GUI.color = tint;
             // The panel art has transparent margins. These ratios enlarge the drawn texture so its
             // visible body lands exactly on rect.
-            const float left = 180f / 912f, top = 106f / 487f, right = 1345f / 912f, scaledBottom = 851f / 487f;
-            GUI.DrawTexture(new Rect(rect.x - left * rect.width, rect.y - top * rect.height, rect.width * (right - left), rect.height * (scaledBottom - top)), uiPanel);
+            const float left = 180f / 912f, top = 106f / 487f, right = 1345f / 912f, bottom = 851f / 487f;
+            GUI.DrawTexture(new Rect(rect.x - left * rect.width, rect.y - top * rect.height, rect.width * (right - left), rect.height * (bottom - top)), uiPanel);
             GUI.color = Color.white;
         }
         private void Label(string value, float x, float y, float w, int size, Color color, TextAnchor align = TextAnchor.MiddleLeft, float h = 44, bool serif = false)

@@ -30,7 +30,7 @@ public sealed class KitchenCourse{
  /// Portions per food item scale with the requirement of the 15000-unit band it sits in; for
  /// example, a requirement of 20 gives ceil((30+6)/24) = 2, and never fewer than 1.
  /// </summary>
- public int FoodPortions(float worldX){int bi=Mathf.Max(0,Mathf.FloorToInt(worldX/FlyBalance.CheckDistance));int need=Mathf.Max(1,Mathf.CeilToInt((FlyBalance.Required(bi)*1.5f+6)/24f));return need;}
+ public int FoodPortions(float worldX){int band=Mathf.Max(0,Mathf.FloorToInt(worldX/FlyBalance.CheckDistance));int need=Mathf.Max(1,Mathf.CeilToInt((FlyBalance.Required(band)*1.5f+6)/24f));return need;}
  /// <summary>
  /// Chunks close up with distance: 900 below 20000, 650 below 30000, then 580.
  /// </summary>
