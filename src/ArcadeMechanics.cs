@@ -36,9 +36,7 @@ namespace FlyPrototype
         {
             if (!h.Pulsing) return;
             h.MotionAge += dt;
-            int ph;
-            float lvl = Level(h.MotionAge, s, out ph);
-            h.PulsePhase = ph;
+            float lvl = Level(h.MotionAge, s, out h.PulsePhase);
             h.RadiusScale = Mathf.Lerp(s.MinPulseRadius, 1f, lvl);
             h.ForceScale = Mathf.Lerp(s.MinPulseForce, s.MaxPulseForce, lvl);
             // Brightness never drops below 0.28, even in the weak window.

@@ -55,9 +55,8 @@ namespace FlyPrototype
             foreach (var hazard in run.Course.Hazards) if (hazard.Pulsing) GUILayout.Label($"Lamp phase {hazard.PulsePhase} · radius x{hazard.RadiusScale:F2} · force x{hazard.ForceScale:F2}");
             foreach (var food in run.Course.Food) if (food.Motion!=FoodMotion.None) GUILayout.Label($"{food.Motion} speed ≤ {FoodTrajectory.Speed(food):F0} px/s");
             GUILayout.BeginHorizontal();
-            // Copies the loop variable for the click handler, then seeks the run clock to the
-            // start of that stage.
-            for (int stage = 1; stage <= 8; stage++) { int captured = stage; if (GUILayout.Button(stage.ToString())) director.Seek(director.StageTime(captured)); }
+            // Seeks the run clock to the start of the stage clicked.
+            for (int stage = 1; stage <= 8; stage++) if (GUILayout.Button(stage.ToString())) director.Seek(director.StageTime(stage));
             GUILayout.EndHorizontal();
             if (GUILayout.Button("Spawn golden fly")) feedback = run.Events.SpawnGolden(run) ? "Golden spawned offscreen" : "Locked, already active or bonus running";
             if (GUILayout.Button("Activate golden mode")) run.ActivateGolden();

@@ -138,7 +138,7 @@ namespace FlyPrototype
         private void Part(int index,Vector2 root,float angle,float scale,float alpha=1f)
         {
             Texture2D t=textures[index]; if(t==null)return;
-            Matrix4x4 old=GUI.matrix,m=FlyView.RotateAt(old,root,angle); Color oldColor=GUI.color; GUI.matrix=m;
+            Matrix4x4 old=GUI.matrix; Color oldColor=GUI.color; GUI.matrix=FlyView.RotateAt(old,root,angle);
             GUI.color=index==0?new Color(Tint.r,Tint.g,Tint.b,alpha):new Color(1,1,1,alpha);
             // Built-in rear leg art is drawn in two slices split at pixel row 54, each placed from
             // the same pivot.

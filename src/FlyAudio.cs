@@ -132,9 +132,9 @@ namespace FlyPrototype
                 musicBlend.Select(target);
             }
             musicBlend.Step(dt,run.Settings.MusicCrossfadeSeconds);
-            musicLevel=Mathf.Lerp(musicLevel,playing?.2f:.14f,1-Mathf.Exp(-dt*8));float level=musicLevel;
+            musicLevel=Mathf.Lerp(musicLevel,playing?.2f:.14f,1-Mathf.Exp(-dt*8));
             // Silent non-target layers are stopped so only audible layers keep playing.
-            for(int i=0;i<4;i++)if(musicSources[i]!=null){musicSources[i].volume=level*musicBlend.Gains[i];if(musicBlend.Gains[i]<=0&&i!=musicBlend.Target&&musicSources[i].isPlaying)musicSources[i].Stop();}
+            for(int i=0;i<4;i++)if(musicSources[i]!=null){musicSources[i].volume=musicLevel*musicBlend.Gains[i];if(musicBlend.Gains[i]<=0&&i!=musicBlend.Target&&musicSources[i].isPlaying)musicSources[i].Stop();}
             float blend=1-Mathf.Exp(-dt*8);
             // Only the buzz loop matching the current gear is audible; golden time raises the
             // pitch to 1.15.

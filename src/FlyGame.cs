@@ -69,7 +69,7 @@ namespace FlyPrototype
             menuAnatomy.Reset(0f);
             if (disc == null) disc = ShapeTexture(0);
             if (ring == null) ring = ShapeTexture(1);
-            if (radiusArt == null) radiusArt = FlyRadiusArtwork.Prepare(UnityEngine.Resources.Load<Texture2D>("FLY/RadiusWash"));
+            if (radiusArt == null) radiusArt = FlyRadiusArtwork.Prepare(Resources.Load<Texture2D>("FLY/RadiusWash"));
             flyArt = Resources.Load<Texture2D>("FLY/Fly");
             kitchenArt = Resources.Load<Texture2D>("FLY/Kitchen");
             lampArt = Resources.Load<Texture2D>("FLY/Lamp");

@@ -30,7 +30,7 @@ public sealed class KitchenCourse{
  /// Portions per food item scale with the requirement of the 15000-unit band it sits in; for
  /// example, a requirement of 20 gives ceil((30+6)/24) = 2, and never fewer than 1.
  /// </summary>
- public int FoodPortions(float worldX){int band=Mathf.Max(0,Mathf.FloorToInt(worldX/FlyBalance.CheckDistance));int need=Mathf.Max(1,Mathf.CeilToInt((FlyBalance.Required(band)*1.5f+6)/24f));return need;}
+ public int FoodPortions(float worldX){int band=Mathf.Max(0,Mathf.FloorToInt(worldX/FlyBalance.CheckDistance));return Mathf.Max(1,Mathf.CeilToInt((FlyBalance.Required(band)*1.5f+6)/24f));}
  /// <summary>
  /// Chunks close up with distance: 900 below 20000, 650 below 30000, then 580.
  /// </summary>
@@ -63,7 +63,7 @@ public sealed class KitchenCourse{
  float foodY=dangerY<380f?580f:dangerY>380f?180f:Generated%2==1?180f:580f;
  // Bag draws 0-2 give Fruit, 3 gives Bait and 4 gives Zapper, so fruit appears three times in
  // five.
- int art=DrawArtBag(hazardBag,5,ref lastHazard);var h=(KitchenItem)(art<3?3:art==3?4:5);Hazards.Add(CreateHazard(x+295,dangerY,h,h==KitchenItem.Zapper?32:29));
+ int art=DrawArtBag(hazardBag,5,ref lastHazard);var h=art<3?KitchenItem.Fruit:art==3?KitchenItem.Bait:KitchenItem.Zapper;Hazards.Add(CreateHazard(x+295,dangerY,h,h==KitchenItem.Zapper?32:29));
  // The obstacle sits at most 520 in, and always 130 short of the next chunk.
  float spacing=Director==null?ChunkSpacing(x+Distance):Director.ChunkSpacing;float clear=Mathf.Min(520f,spacing-130f);Obstacles.Add(new KitchenObject(x+clear,solidY,new[]{KitchenItem.Plate,KitchenItem.Jar,KitchenItem.Mug}[Generated%3],45,1));
  Food.Add(new KitchenObject(x,foodY,(KitchenItem)(Generated%3),0,FoodPortions(x+Distance)));float secondFoodX=spacing<900f?spacing-50f:680;Food.Add(new KitchenObject(x+secondFoodX,foodY,(KitchenItem)((Generated+1)%3),0,FoodPortions(x+secondFoodX+Distance)));Decorations.Add(new KitchenObject(x+50,solidY,KitchenItem.Spoon,0,1));Generated++;EnsureFoodSafety();}
